@@ -21,6 +21,7 @@ namespace SmoothFishing
         /// </summary>
         internal static void Init(Plugin plugin)
         {
+            _clip = null;
             _source = plugin.gameObject.AddComponent<AudioSource>();
             _source.playOnAwake = false;
             _source.spatialBlend = 0f; // 2D
