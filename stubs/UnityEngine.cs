@@ -245,7 +245,10 @@ namespace UnityEngine
         {
             int mask = 0;
             foreach (string n in layerNames)
-                if (Array.IndexOf(Layers, n) >= 0) mask |= 1 << Array.IndexOf(Layers, n);
+            {
+                int layer = Array.IndexOf(Layers, n);
+                if (layer >= 0) mask |= 1 << layer;
+            }
             return mask;
         }
     }
