@@ -48,10 +48,10 @@ namespace SmoothFishing.Tests
         }
 
         /// <summary>Writes the settings file when given, then adds the plugin as BepInEx does.</summary>
-        internal static Plugin Start(string config = null)
+        internal static void Start(string config = null)
         {
             if (config != null) File.WriteAllText(ConfigPath, config);
-            return new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+            new GameObject("BepInEx_Manager").AddComponent<Plugin>();
         }
 
         /// <summary>A float owned by this client at the surface above the origin, with the bait in its ZDO.</summary>

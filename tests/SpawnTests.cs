@@ -30,10 +30,14 @@ namespace SmoothFishing.Tests
             }
         }
 
-        private static string[] Picks(float depth, string bait = "", int times = 60)
+        private static string[] PickNames(float depth, string bait, int times)
         {
-            return Enumerable.Range(0, times).Select(_ => FishPicker.Pick(Vector3.zero, depth, bait).name)
-                .Distinct().OrderBy(n => n).ToArray();
+            return Enumerable.Range(0, times).Select(_ => FishPicker.Pick(Vector3.zero, depth, bait).name).ToArray();
+        }
+
+        private static string[] Picks(float depth, string bait = "")
+        {
+            return PickNames(depth, bait, 60).Distinct().OrderBy(n => n).ToArray();
         }
 
         [Fact]
@@ -67,7 +71,7 @@ namespace SmoothFishing.Tests
 
             Assert.Equal(new[] { "Carp", "Perch", "Pike" }, Picks(5f, "Cheese"));
             Assert.Equal(new[] { "Pike" }, Picks(5f, "Fly(Clone)"));
-            string[] worm = Enumerable.Range(0, 300).Select(_ => FishPicker.Pick(Vector3.zero, 5f, "Worm").name).ToArray();
+            string[] worm = PickNames(5f, "Worm", 300);
             Assert.DoesNotContain("Pike", worm);
             Assert.InRange(worm.Count(n => n == "Carp"), 0, 30);
         }
