@@ -117,32 +117,29 @@ namespace SmoothFishing
 
                 // m_spawnLists enthaelt Listen mit m_spawners; jeder Spawner traegt
                 // m_prefab, m_biome usw. direkt
-                object lists = GameApi.GetField(systems[0], "m_spawnLists") as System.Collections.IEnumerable;
+                IEnumerable lists = GameApi.GetField(systems[0], "m_spawnLists") as IEnumerable;
                 if (lists != null)
                 {
-                    foreach (object spawnList in (System.Collections.IEnumerable)lists)
+                    foreach (object spawnList in lists)
                     {
-                        object spawners = GameApi.GetField(spawnList, "m_spawners") as System.Collections.IEnumerable;
+                        IEnumerable spawners = GameApi.GetField(spawnList, "m_spawners") as IEnumerable;
                         if (spawners == null) continue;
 
-                        foreach (object spawnData in (System.Collections.IEnumerable)spawners)
+                        foreach (object spawnData in spawners)
                         {
                             GameObject prefab = GameApi.GetField(spawnData, "m_prefab") as GameObject;
                             if (prefab == null || prefab.GetComponent<Fish>() == null) continue;
 
-                            object enabledObj = GameApi.GetField(spawnData, "m_enabled");
                             // Only an explicit false skips the spawner. A missing field keeps it.
-                            if (enabledObj is bool && !(bool)enabledObj) continue;
+                            if (GameApi.GetField(spawnData, "m_enabled") is bool enabled && !enabled) continue;
 
                             Entry entry = new Entry { Prefab = prefab };
                             object biome = GameApi.GetField(spawnData, "m_biome");
                             // Convert unboxes the enum flags value returned by reflection.
                             if (biome != null) entry.Biomes = Convert.ToInt32(biome);
                             entry.RequiredKey = GameApi.GetField(spawnData, "m_requiredGlobalKey") as string;
-                            object minDepth = GameApi.GetField(spawnData, "m_minOceanDepth");
-                            if (minDepth is float) entry.MinDepth = (float)minDepth;
-                            object maxDepth = GameApi.GetField(spawnData, "m_maxOceanDepth");
-                            if (maxDepth is float) entry.MaxDepth = (float)maxDepth;
+                            if (GameApi.GetField(spawnData, "m_minOceanDepth") is float minDepth) entry.MinDepth = minDepth;
+                            if (GameApi.GetField(spawnData, "m_maxOceanDepth") is float maxDepth) entry.MaxDepth = maxDepth;
 
                             ReadBaits(prefab, entry);
                             entries.Add(entry);
@@ -156,8 +153,8 @@ namespace SmoothFishing
                     // Fallback entries carry no biome, key or depth limits, so only the bait
                     // filter applies to them.
                     Plugin.Log.LogWarning("Keine Fisch-Spawndaten gefunden - nutze Fallback ueber alle Fisch-Prefabs.");
-                    System.Collections.IEnumerable prefabsList = ZNetScene.instance != null
-                        ? GameApi.GetField(ZNetScene.instance, "m_prefabs") as System.Collections.IEnumerable
+                    IEnumerable prefabsList = ZNetScene.instance != null
+                        ? GameApi.GetField(ZNetScene.instance, "m_prefabs") as IEnumerable
                         : null;
                     if (prefabsList != null)
                     {
@@ -193,7 +190,7 @@ namespace SmoothFishing
             try
             {
                 Fish fish = prefab.GetComponent<Fish>();
-                System.Collections.IEnumerable baits = GameApi.GetField(fish, "m_baits") as System.Collections.IEnumerable;
+                IEnumerable baits = GameApi.GetField(fish, "m_baits") as IEnumerable;
                 if (baits == null) return;
                 foreach (object b in baits)
                 {

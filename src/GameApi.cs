@@ -68,8 +68,7 @@ namespace SmoothFishing
             {
                 if (GetAllFloats != null)
                 {
-                    System.Collections.Generic.IEnumerable<FishingFloat> all =
-                        GetAllFloats.Invoke(null, null) as System.Collections.Generic.IEnumerable<FishingFloat>;
+                    IEnumerable<FishingFloat> all = GetAllFloats.Invoke(null, null) as IEnumerable<FishingFloat>;
                     // Copied into a new list, so callers get a snapshot.
                     if (all != null) return new List<FishingFloat>(all);
                 }
@@ -105,9 +104,8 @@ namespace SmoothFishing
         {
             try
             {
-                if (FloatRange != null && FloatRange.GetValue(f) is float)
+                if (FloatRange != null && FloatRange.GetValue(f) is float r)
                 {
-                    float r = (float)FloatRange.GetValue(f);
                     // A range of 2 or less is ignored and 10 is used, which gives TrySpawn a max
                     // distance of 9.
                     if (r > 2f) return r;
@@ -147,8 +145,7 @@ namespace SmoothFishing
             {
                 if (WaterLevelField != null && ZoneSystem.instance != null)
                 {
-                    object v = WaterLevelField.GetValue(ZoneSystem.instance);
-                    if (v is float) return (float)v;
+                    if (WaterLevelField.GetValue(ZoneSystem.instance) is float level) return level;
                 }
             }
             catch
