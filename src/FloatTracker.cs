@@ -142,12 +142,12 @@ namespace SmoothFishing
         private void UpdateFloat(FishingFloat f, int id, FloatState st, float now)
         {
             Vector3 pos = f.transform.position;
-            float dxp = pos.x - st.LastPos.x;
-            float dzp = pos.z - st.LastPos.z;
+            float dx = pos.x - st.LastPos.x;
+            float dz = pos.z - st.LastPos.z;
             st.LastPos = pos;
 
             // Only horizontal movement counts, so vertical bobbing does not reset the timers.
-            bool still = dxp * dxp + dzp * dzp <= StillThresholdSqr;
+            bool still = dx * dx + dz * dz <= StillThresholdSqr;
             if (!still)
             {
                 // Schnur wird gerade eingeholt/bewegt -> Timer zurueck
@@ -211,16 +211,16 @@ namespace SmoothFishing
             string bait = GameApi.GetBait(f);
             float baitRange = GameApi.BaitRange(f);
             // nie weiter weg als die Reichweite des Koeders
-            float configMaxDist = Mathf.Min(Plugin.MaxDistance.Value, baitRange - 1f);
+            float maxDist = Mathf.Min(Plugin.MaxDistance.Value, baitRange - 1f);
             // Below 3 the clamp range 2..max-1 would be empty.
-            if (configMaxDist < 3f) return false;
-            float configMinDist = Mathf.Clamp(Plugin.MinDistance.Value, 2f, configMaxDist - 1f);
+            if (maxDist < 3f) return false;
+            float minDist = Mathf.Clamp(Plugin.MinDistance.Value, 2f, maxDist - 1f);
 
             // Up to 10 attempts of 8 spot tries each. A spot with no fitting prefab also uses up
             // an attempt.
             for (int attempt = 0; attempt < 10; attempt++)
             {
-                if (!TryPickSpot(pos, water, configMinDist, configMaxDist, out Vector3 spot, out float depth)) continue;
+                if (!TryPickSpot(pos, water, minDist, maxDist, out Vector3 spot, out float depth)) continue;
 
                 GameObject prefab = FishPicker.Pick(pos, depth, bait);
                 if (prefab == null) continue;
@@ -286,8 +286,8 @@ namespace SmoothFishing
                 spot = new Vector3(x, water - Mathf.Min(0.8f, depth * 0.5f), z);
 
                 // Sichtlinie vom Schwimmer zum Fisch frei? (kein Land/Steg dazwischen)
-                Vector3 fishTop = new Vector3(floatPos.x, water - 0.2f, floatPos.z);
-                if (Physics.Linecast(fishTop, spot, _groundMask, QueryTriggerInteraction.Ignore)) continue;
+                Vector3 fromFloat = new Vector3(floatPos.x, water - 0.2f, floatPos.z);
+                if (Physics.Linecast(fromFloat, spot, _groundMask, QueryTriggerInteraction.Ignore)) continue;
 
                 return true;
             }
